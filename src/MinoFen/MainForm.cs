@@ -454,8 +454,8 @@ public sealed class MainForm : Form
         try
         {
             using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(8) };
-            await using var stream = await client.GetStreamAsync(url);
-            await using var temp = new MemoryStream();
+            using var stream = await client.GetStreamAsync(url);
+            using var temp = new MemoryStream();
             await stream.CopyToAsync(temp);
             temp.Position = 0;
             using var image = Image.FromStream(temp);
@@ -607,6 +607,6 @@ public sealed class MainForm : Form
     {
         if (e.Button != MouseButtons.Left) return;
         ReleaseCapture();
-        SendMessage(Handle, WM_NCLBUTTONDOWN, HTCAPTION, nint.Zero);
+        SendMessage(Handle, WM_NCLBUTTONDOWN, HTCAPTION, IntPtr.Zero);
     }
 }

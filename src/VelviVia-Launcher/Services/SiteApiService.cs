@@ -12,7 +12,7 @@ public sealed class SiteApiService
 
     private static HttpClient CreateHttpClient(TimeSpan timeout)
     {
-        var httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true, AutomaticDecompression = DecompressionMethods.All });
+        var httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true, AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate });
         httpClient.Timeout = timeout;
         httpClient.DefaultRequestHeaders.UserAgent.ParseAdd("MinoFen/1.0");
         httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));

@@ -18,7 +18,7 @@ public sealed class UpdateService
 
     private static HttpClient CreateHttpClient(TimeSpan timeout)
     {
-        var httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true, AutomaticDecompression = DecompressionMethods.All });
+        var httpClient = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true, AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate });
         httpClient.Timeout = timeout;
         httpClient.DefaultRequestHeaders.UserAgent.ParseAdd("MinoFen/1.0");
         httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -114,8 +114,8 @@ public sealed class UpdateService
         {
             if (!response.IsSuccessStatusCode)
                 throw new HttpRequestException($"File HTTP {(int)response.StatusCode} ({response.ReasonPhrase}). URL: {url}");
-            await using (var input = await response.Content.ReadAsStreamAsync(token))
-            await using (var output = new FileStream(temp, FileMode.Create, FileAccess.Write, FileShare.None, 1024 * 64, useAsync: true))
+            using (var input = await response.Content.ReadAsStreamAsync(token))
+            using (var output = new FileStream(temp, FileMode.Create, FileAccess.Write, FileShare.None, 1024 * 64, useAsync: true))
                 await input.CopyToAsync(output, token);
         }
 
@@ -132,7 +132,7 @@ public sealed class UpdateService
 
     private static async Task<string> Sha256Async(string path, CancellationToken token)
     {
-        await using var stream = File.OpenRead(path);
+        using var stream = File.OpenRead(path);
         var hash = await SHA256.HashDataAsync(stream, token);
         return Convert.ToHexString(hash).ToLowerInvariant();
     }
