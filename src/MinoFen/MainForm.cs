@@ -308,7 +308,7 @@ public sealed class MainForm : Form
         }
 
         newsPanel.Controls.Add(new Panel { Location = new Point(25, 245), Size = new Size(525, 1), BackColor = Color.FromArgb(120, Gold) });
-        newsPanel.Controls.Add(MakeLabel("EVENT", 30, 252, 515, 25, 15, Gold, FontStyle.Bold));
+        newsPanel.Controls.Add(MakeLabel("EVENT", 30, 252, 355, 25, 15, Gold, FontStyle.Bold));
         RenderEventContent(eventData);
     }
 
