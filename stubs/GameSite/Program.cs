@@ -23,7 +23,7 @@ app.MapGet("/updates/manifest.json", () =>
         .ToList();
     var files = entries.Where(e => !localNames.Contains(e.path)).ToList();
     var localFiles = entries.Where(e => localNames.Contains(e.path)).ToList();
-    var listed = string.Join("\n", files.Concat(localFiles).Select(e => $"{localNames.Contains(e.path)} {e.path} {e.size} {e.sha256}"));
+    var listed = string.Join("\n", entries.Select(e => $"{localNames.Contains(e.path)} {e.path} {e.size} {e.sha256}"));
     var version = Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(listed)))[..16];
     return Results.Json(new { version, files, localFiles, delete = site["delete"] });
 });
