@@ -97,14 +97,14 @@ public sealed class UpdateService
     private static string GetSafeLocalPath(string root, string relative)
     {
         relative = Normalize(relative);
-        if (relative.Contains("..", StringComparison.Ordinal)) throw new InvalidOperationException("Unsafe update path.");
+        if (relative.Contains("..", StringComparison.Ordinal) || Path.IsPathRooted(relative)) throw new InvalidOperationException("Unsafe update path.");
         return Path.Combine(root, relative.Replace('/', Path.DirectorySeparatorChar));
     }
 
     private async Task DownloadAndVerifyAsync(UpdateManifestFile file, string root, CancellationToken token)
     {
         var relative = Normalize(file.Path);
-        if (relative.Contains("..", StringComparison.Ordinal)) throw new InvalidOperationException("Unsafe update path.");
+        if (relative.Contains("..", StringComparison.Ordinal) || Path.IsPathRooted(relative)) throw new InvalidOperationException("Unsafe update path.");
         var destination = Path.Combine(root, relative.Replace('/', Path.DirectorySeparatorChar));
         Directory.CreateDirectory(Path.GetDirectoryName(destination)!);
         var temp = destination + ".synergytmp";
