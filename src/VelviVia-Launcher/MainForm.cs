@@ -362,8 +362,7 @@ public sealed class MainForm : Form
         {
             try
             {
-                var dt = DateTimeOffset.FromUnixTimeSeconds(unixSeconds).ToLocalTime();
-                return dt.ToString("dd.MM.yyyy");
+                return DateTimeOffset.FromUnixTimeSeconds(unixSeconds).ToLocalTime().ToString("dd.MM.yyyy");
             }
             catch
             {
@@ -373,8 +372,7 @@ public sealed class MainForm : Form
 
         if (DateTimeOffset.TryParse(value, out var parsedDate))
         {
-            var local = parsedDate.ToLocalTime();
-            return local.ToString("dd.MM.yyyy");
+            return parsedDate.ToLocalTime().ToString("dd.MM.yyyy");
         }
 
         return value;
@@ -394,8 +392,7 @@ public sealed class MainForm : Form
 
         if (startDate.HasValue)
         {
-            var localStart = startDate.Value.ToLocalTime();
-            return localStart.ToString("dd.MM.yyyy HH:mm");
+            return startDate.Value.ToLocalTime().ToString("dd.MM.yyyy HH:mm");
         }
 
         return "";
@@ -432,8 +429,7 @@ public sealed class MainForm : Form
             return;
         }
 
-        var nameLabel = MakeLabel(entry.Name, 8, 112, 189, 25, 10, GoldSoft, FontStyle.Bold);
-        panel.Controls.Add(nameLabel);
+        panel.Controls.Add(MakeLabel(entry.Name, 8, 112, 189, 25, 10, GoldSoft, FontStyle.Bold));
 
         if (!string.IsNullOrWhiteSpace(entry.Image))
         {

@@ -61,15 +61,13 @@ public sealed class SiteApiService
 
     private static SiteBoostedEntry MapBoostedEntry(LauncherApiBoostedEntry source)
     {
-        var lookType = source.LookType;
-        var image = BuildBoostedImageUrl(lookType);
         return new SiteBoostedEntry
         {
             Enabled = source.Enabled,
             Name = source.Name ?? "",
-            Image = image,
+            Image = BuildBoostedImageUrl(source.LookType),
             RaceId = source.RaceId ?? "",
-            LookType = lookType
+            LookType = source.LookType
         };
     }
 
