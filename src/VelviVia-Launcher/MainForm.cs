@@ -142,10 +142,10 @@ public sealed class MainForm : Form
         RenderBoosted(new SiteBoosted());
         RenderNewsAndEvent(new List<SiteNews>{new(){Date = "", Title = "Welcome to VelviVia!", Summary = "Checking latest news..."}}, new SiteEvent{Enabled = false});
 
-        var website = MakeImageButton(this.website, new Point(865, 118), new Size(150, 150), cfg.Website);
-        var discord = MakeImageButton(this.discord, new Point(865, 285), new Size(150, 150), cfg.Discord);
-        Controls.Add(website);
-        Controls.Add(discord);
+        var websiteButton = MakeImageButton(website, new Point(865, 118), new Size(150, 150), cfg.Website);
+        var discordButton = MakeImageButton(discord, new Point(865, 285), new Size(150, 150), cfg.Discord);
+        Controls.Add(websiteButton);
+        Controls.Add(discordButton);
 
         updateLabel = MakeLabel("Preparing VelviVia client...", 280, 500, 540, 25, 10, Color.White);
         updateLabel.TextAlign = ContentAlignment.MiddleCenter;
